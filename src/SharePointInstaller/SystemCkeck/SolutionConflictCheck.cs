@@ -1,7 +1,6 @@
 using System;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Utilities;
 using ElriFen.SharePointInstaller.Resources;
 
 namespace ElriFen.SharePointInstaller.SystemCkeck {
