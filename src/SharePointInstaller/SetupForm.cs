@@ -181,12 +181,26 @@ namespace ElriFen.SharePointInstaller
             }
         }
 
-        private void ShowProgress()
+        /// <summary>
+        /// Sets each config's SelectedAction (the chosen action where it is offered, else the
+        /// config's default) and returns the options for the InstallProcessControl.
+        /// </summary>
+        internal static InstallOptions SelectAction(InstallAction chosen, IList<SPWebApplication> targets, bool activateFeatures)
         {
             foreach (InstallConfig config in ConfigManager.AllConfigs)
             {
-                config.SelectedAction = (config.OptionalActions & chosenAction) != 0 ? chosenAction : config.DefaultInstallAction;
+                config.SelectedAction = (config.OptionalActions & chosen) != 0 ? chosen : config.DefaultInstallAction;
             }
+            return new InstallOptions
+            {
+                AllWebApplications = SPWebService.ContentService.WebApplications,
+                WebApplicationTargets = targets,
+                ActivateFeaturesAutomatically = activateFeatures
+            };
+        }
+
+        private void ShowProgress()
+        {
             List<SPWebApplication> targets = new List<SPWebApplication>();
             if (chosenAction == InstallAction.Install)
             {
@@ -195,12 +209,7 @@ namespace ElriFen.SharePointInstaller
                     targets.Add(application);
                 }
             }
-            InstallOptions options = new InstallOptions
-            {
-                AllWebApplications = SPWebService.ContentService.WebApplications,
-                WebApplicationTargets = targets,
-                ActivateFeaturesAutomatically = chosenAction == InstallAction.Install && activateFeaturesBox.Checked
-            };
+            InstallOptions options = SelectAction(chosenAction, targets, chosenAction == InstallAction.Install && activateFeaturesBox.Checked);
 
             titleLabel.Text = CommonUIStrings.controlTitleInstalling;
             nextButton.Enabled = false;
