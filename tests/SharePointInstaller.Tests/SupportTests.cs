@@ -15,6 +15,7 @@ namespace SharePointInstaller.Tests
         [Fact]
         public void SharePointEnvironment_reports_the_products_in_the_registry()
         {
+            TestFarm.Reset();
             Assert.Equal(SharePointVersion.WSS4 | SharePointVersion.MOSS2010, SharePointEnvironment.ProductVersion);
             Assert.Equal("SPAdminV4", SharePointEnvironment.AdministrationServiceName);
             try
