@@ -205,15 +205,31 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    public class SPSolution
+    /// <summary>
+    /// An object of the stand-in farm: an element of the farm file, found again there by its name
+    /// and key attribute.
+    /// </summary>
+    public abstract class SPFarmElement
     {
-        private readonly SPFarm farm;
-        private readonly XElement element;
+        internal readonly SPFarm farm;
+        internal readonly XElement element;
 
-        internal SPSolution(SPFarm farm, XElement element)
+        internal SPFarmElement(SPFarm farm, XElement element)
         {
             this.farm = farm;
             this.element = element;
+        }
+
+        internal string XPath(string key)
+        {
+            return string.Format("//{0}[@{1}='{2}']", element.Name, key, (string)element.Attribute(key));
+        }
+    }
+
+    public class SPSolution : SPFarmElement
+    {
+        internal SPSolution(SPFarm farm, XElement element) : base(farm, element)
+        {
         }
 
         public Guid Id
@@ -257,14 +273,9 @@ namespace Microsoft.SharePoint.Administration
             }
         }
 
-        private string XPath
-        {
-            get { return string.Format("/Farm/Solution[@Id='{0}']", Id); }
-        }
-
         public void Deploy(DateTime time, bool globalInstallWPPackDlls, Collection<SPWebApplication> webApplications, bool force)
         {
-            farm.Change(XPath, solution =>
+            farm.Change(XPath("Id"), solution =>
             {
                 foreach (SPWebApplication application in webApplications)
                 {
@@ -279,12 +290,12 @@ namespace Microsoft.SharePoint.Administration
 
         public void Deploy(DateTime time, bool globalInstallWPPackDlls, bool force)
         {
-            farm.Change(XPath, InstallFeatureDefinitions);
+            farm.Change(XPath("Id"), InstallFeatureDefinitions);
         }
 
         public void Retract(DateTime time, Collection<SPWebApplication> webApplications)
         {
-            farm.Change(XPath, solution =>
+            farm.Change(XPath("Id"), solution =>
             {
                 solution.Elements("DeployedTo").Where(e => webApplications.Any(a => a.Id == (Guid)e.Attribute("Id"))).Remove();
                 if (!solution.Elements("DeployedTo").Any())
@@ -296,7 +307,7 @@ namespace Microsoft.SharePoint.Administration
 
         public void Retract(DateTime time)
         {
-            farm.Change(XPath, solution =>
+            farm.Change(XPath("Id"), solution =>
             {
                 solution.Elements("DeployedTo").Remove();
                 UninstallFeatureDefinitions(solution);
@@ -310,7 +321,7 @@ namespace Microsoft.SharePoint.Administration
         public void Upgrade(string file)
         {
             XElement package = SPFarm.ReadPackage(file);
-            farm.Change(XPath, solution =>
+            farm.Change(XPath("Id"), solution =>
             {
                 solution.Elements("Feature").Remove();
                 solution.Add(package.Elements("Feature"));
@@ -324,7 +335,7 @@ namespace Microsoft.SharePoint.Administration
 
         public void Delete()
         {
-            farm.Change(XPath, solution => solution.Remove());
+            farm.Change(XPath("Id"), solution => solution.Remove());
         }
 
         private static void InstallFeatureDefinitions(XElement solution)

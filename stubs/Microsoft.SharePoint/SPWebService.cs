@@ -172,15 +172,10 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    public class SPWebApplication
+    public class SPWebApplication : SPFarmElement
     {
-        private readonly SPFarm farm;
-        private readonly XElement element;
-
-        internal SPWebApplication(SPFarm farm, XElement element)
+        internal SPWebApplication(SPFarm farm, XElement element) : base(farm, element)
         {
-            this.farm = farm;
-            this.element = element;
         }
 
         public Guid Id
@@ -200,7 +195,7 @@ namespace Microsoft.SharePoint.Administration
 
         public SPFeatureCollection Features
         {
-            get { return new SPFeatureCollection(farm, string.Format("//WebApplication[@Id='{0}']", (string)element.Attribute("Id")), element); }
+            get { return new SPFeatureCollection(farm, XPath("Id"), element); }
         }
 
         public IEnumerable<SPSite> Sites
@@ -271,15 +266,10 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPSite : IDisposable
+    public class SPSite : SPFarmElement, IDisposable
     {
-        private readonly SPFarm farm;
-        private readonly XElement element;
-
-        internal SPSite(SPFarm farm, XElement element)
+        internal SPSite(SPFarm farm, XElement element) : base(farm, element)
         {
-            this.farm = farm;
-            this.element = element;
         }
 
         public string Url
@@ -289,7 +279,7 @@ namespace Microsoft.SharePoint
 
         public SPFeatureCollection Features
         {
-            get { return new SPFeatureCollection(farm, string.Format("//Site[@Url='{0}']", Url), element); }
+            get { return new SPFeatureCollection(farm, XPath("Url"), element); }
         }
 
         public IEnumerable<SPWeb> AllWebs
@@ -302,15 +292,10 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPWeb : IDisposable
+    public class SPWeb : SPFarmElement, IDisposable
     {
-        private readonly SPFarm farm;
-        private readonly XElement element;
-
-        internal SPWeb(SPFarm farm, XElement element)
+        internal SPWeb(SPFarm farm, XElement element) : base(farm, element)
         {
-            this.farm = farm;
-            this.element = element;
         }
 
         public string Url
@@ -320,7 +305,7 @@ namespace Microsoft.SharePoint
 
         public SPFeatureCollection Features
         {
-            get { return new SPFeatureCollection(farm, string.Format("//Web[@Url='{0}']", Url), element); }
+            get { return new SPFeatureCollection(farm, XPath("Url"), element); }
         }
 
         public void Dispose()
