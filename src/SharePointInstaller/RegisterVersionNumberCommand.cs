@@ -19,15 +19,10 @@ namespace ElriFen.SharePointInstaller
             get { return Resources.CommonUIStrings.registerVersionNumberCommand; }
         }
 
-        internal static string GetVersionKey(Model.InstallConfig installConfig)
-        {
-            return string.Format("ElriFenSolution_{0}_Version", installConfig.Solution.Id.ToString());
-        }
-
         protected internal override bool Execute()
         {
             SPFarm farm = SPFarm.Local;
-            farm.Properties[GetVersionKey(installConfig)] = new Version(installConfig.Solution.GetSolutionFileForCurrentEnvironment().Version);
+            farm.Properties[installConfig.Solution.VersionKeyName] = new Version(installConfig.Solution.GetSolutionFileForCurrentEnvironment().Version);
             farm.Update();
             return true;
         }

@@ -26,7 +26,7 @@ namespace ElriFen.SharePointInstaller
         internal static void RemoveVersion(Model.InstallConfig installConfig)
         {
             SPFarm farm = SPFarm.Local;
-            farm.Properties.Remove(RegisterVersionNumberCommand.GetVersionKey(installConfig));
+            farm.Properties.Remove(installConfig.Solution.VersionKeyName);
             farm.Update();
         }
     }

@@ -79,6 +79,15 @@ namespace ElriFen.SharePointInstaller.Model
             return isCompatible;
         }
 
+        /// <summary>
+        /// The key of the farm property bag entry that holds the registered version.
+        /// </summary>
+        [XmlIgnore]
+        public string VersionKeyName
+        {
+            get { return string.Format("ElriFenSolution_{0}_Version", Id.ToString()); }
+        }
+
         [XmlIgnore]
         public Version InstalledVersion
         {
@@ -92,7 +101,7 @@ namespace ElriFen.SharePointInstaller.Model
                     try
                     {
                         SPFarm farm = SPFarm.Local;
-                        string versionKeyName = string.Format("ElriFenSolution_{0}_Version", Id.ToString());
+                        string versionKeyName = VersionKeyName;
                         // The first feature whose localized title ends in a four-part number wins,
                         // e.g. "Widgets 2.1.1234.5" gives 2.1.1234.5.
                         foreach (FeatureInfo featureInfo in Features)
