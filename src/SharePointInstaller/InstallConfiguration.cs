@@ -24,7 +24,11 @@ namespace ElriFen.SharePointInstaller
 
         public static string SolutionFile
         {
-            get { return ConfigManager.ProductConfig.SolutionFilePath; }
+            get
+            {
+                InstallConfig product = ConfigManager.ProductConfig;
+                return product == null || product.Solution.GetSolutionFileForCurrentEnvironment() == null ? null : product.SolutionFilePath;
+            }
         }
 
         public static Guid SolutionId

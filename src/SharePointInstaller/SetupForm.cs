@@ -29,7 +29,10 @@ namespace ElriFen.SharePointInstaller
 
         public SetupForm()
         {
-            Text = SolutionTitleProvider.GetSolutionTitle();
+            if (ConfigManager.ProductConfig != null)
+            {
+                Text = SolutionTitleProvider.GetSolutionTitle();
+            }
             ClientSize = new Size(640, 420);
             titleLabel.Dock = DockStyle.Top;
             titleLabel.Height = 32;
@@ -59,15 +62,15 @@ namespace ElriFen.SharePointInstaller
             SystemCheckList checks = new SystemCheckList();
             checks.Add(new WSSInstalledCheck { QuestionText = CommonUIStrings.wssCheckQuestionText, OkText = CommonUIStrings.wssCheckOkText, ErrorText = CommonUIStrings.wssCheckErrorText });
             SharePointVersion wssVersions = SharePointVersion.WSS3 | SharePointVersion.WSS4 | SharePointVersion.WSS5;
-            if ((ConfigManager.ProductConfig.Solution.SharePointVersionsSupported & wssVersions) == 0)
+            if (ConfigManager.ProductConfig != null && (ConfigManager.ProductConfig.Solution.SharePointVersionsSupported & wssVersions) == 0)
             {
                 checks.Add(new MOSSInstalledCheck { QuestionText = CommonUIStrings.mossCheckQuestionText, OkText = CommonUIStrings.mossCheckOkText, ErrorText = CommonUIStrings.mossCheckErrorText });
             }
             checks.Add(new AdminRightsCheck { QuestionText = CommonUIStrings.adminRightsCheckQuestionText, OkText = CommonUIStrings.adminRightsCheckOkText, ErrorText = CommonUIStrings.adminRightsCheckErrorText });
             checks.Add(new AdminServiceCheck { QuestionText = CommonUIStrings.adminServiceCheckQuestionText, OkText = CommonUIStrings.adminServiceCheckOkText, ErrorText = CommonUIStrings.adminServiceCheckErrorText });
             checks.Add(new TimerServiceCheck { QuestionText = CommonUIStrings.timerServiceCheckQuestionText, OkText = CommonUIStrings.timerServiceCheckOkText, ErrorText = CommonUIStrings.timerServiceCheckErrorText });
-            checks.Add(new SolutionFileCheck { QuestionText = CommonUIStrings.solutionFileCheckQuestionText, OkText = CommonUIStrings.solutionFileCheckOkText });
             checks.Add(new SolutionCheck { QuestionText = CommonUIStrings.solutionCheckQuestionText, OkText = CommonUIStrings.solutionCheckOkText, ErrorText = CommonUIStrings.solutionCheckErrorText });
+            checks.Add(new SolutionFileCheck { QuestionText = CommonUIStrings.solutionFileCheckQuestionText, OkText = CommonUIStrings.solutionFileCheckOkText });
             checks.Add(new SolutionConflictCheck { QuestionText = CommonUIStrings.solutionConflictCheckQuestionText, OkText = CommonUIStrings.solutionConflictCheckOKText });
             checks.Add(new FeaturesCheck { QuestionText = CommonUIStrings.featuresCheckQuestionText });
             return checks;

@@ -51,7 +51,7 @@ namespace SharePointInstaller.Tests
             Assert.Equal(CommonUIStrings.wssCheckOkText, lines[0][1]);
             Assert.Equal(CommonUIStrings.adminRightsCheckOkText, lines[1][1]);
             Assert.Equal(CommonUIStrings.timerServiceCheckOkText, lines[3][1]);
-            Assert.Equal("ElriFen Example Web Parts is not installed yet.", lines[5][1]);
+            Assert.Equal("ElriFen Example Web Parts is not installed yet.", lines[4][1]);
             Assert.Equal(string.Empty, lines[6][1]);
             Assert.Equal("1 feature(s) will be installed.", lines[7][1]);
         }
@@ -66,6 +66,21 @@ namespace SharePointInstaller.Tests
 
             Assert.Equal(CommonUIStrings.solutionFileCheckQuestionText, lines[lines.Count - 1][0]);
             Assert.StartsWith("The solution package " + folder, lines[lines.Count - 1][1]);
+        }
+
+        [Fact]
+        public void No_configuration_or_no_package_for_this_version_stops_at_its_check()
+        {
+            TestFarm.Reset();
+            List<string[]> lines = RunChecks(false);
+            Assert.Equal(new[] { CommonUIStrings.solutionCheckQuestionText, CommonUIStrings.installExceptionConfigurationNoConfig }, lines[lines.Count - 1]);
+
+            string folder = ExampleFolder();
+            string config = Path.Combine(folder, "ExampleProduct.xml");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("WSS4 MOSS2010", "WSS5 MOSS2013"));
+            ConfigManager.Load(folder);
+            lines = RunChecks(false);
+            Assert.Equal(new[] { CommonUIStrings.solutionFileCheckQuestionText, CommonUIStrings.installExceptionConfigurationNoWsp }, lines[lines.Count - 1]);
         }
 
         [Fact]
