@@ -84,6 +84,28 @@ namespace SharePointInstaller.Tests
         }
 
         [Fact]
+        public void A_server_with_only_SharePoint_2019_passes_the_checks()
+        {
+            string folder = ExampleFolder();
+            string config = Path.Combine(folder, "ExampleProduct.xml");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("WSS4 MOSS2010", "MOSS2019"));
+            ConfigManager.Load(folder);
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\14.0");
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Office Server\14.0");
+            TestFarm.SetKey(@"SOFTWARE\Microsoft\Office Server\16.0", "BuildVersion", "16.0.10337.12109");
+            try
+            {
+                Assert.Equal(9, RunChecks(true).Count);
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Office Server\16.0");
+                TestFarm.SetKey(@"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\14.0", "SharePoint", "Installed");
+                TestFarm.SetKey(@"SOFTWARE\Microsoft\Office Server\14.0", "BuildVersion", "14.0.7015.1000");
+            }
+        }
+
+        [Fact]
         public void A_feature_of_another_solution_stops_at_the_features_check()
         {
             string folder = ExampleFolder();

@@ -80,7 +80,7 @@ namespace ElriFen.SharePointInstaller.SystemCkeck
         /// </summary>
         protected static bool IsWSSInstalled
         {
-            get { return (SharePointEnvironment.IsWSS3Installed || SharePointEnvironment.IsWSS4Installed || SharePointEnvironment.IsWSS5Installed || SharePointEnvironment.IsMOSS2016Installed); }
+            get { return (SharePointEnvironment.IsWSS3Installed || SharePointEnvironment.IsWSS4Installed || SharePointEnvironment.IsWSS5Installed || SharePointEnvironment.IsMOSS2016Installed || SharePointEnvironment.IsMOSS2019Installed); }
         }
 
         protected static bool IsMOSSInstalled

@@ -11,9 +11,9 @@ namespace ElriFen.SolutionInstaller.WebConfigModification
 		public override string Path
 		{
 			get {
-                // 2016 is checked first. The 2016 and 2013 paths both end in targetFx. Any other
-                // version uses the plain authorizedTypes path.
-                if (SharePointEnvironment.IsMOSS2016Installed)
+                // 2016 and 2019 are checked first. The 2016 and 2013 paths both end in targetFx. Any
+                // other version uses the plain authorizedTypes path.
+                if (SharePointEnvironment.IsMOSS2016Installed || SharePointEnvironment.IsMOSS2019Installed)
                 {
                     return SPBWebConfigNode.Paths.AuthorizedTypesPath2016;
                 }
