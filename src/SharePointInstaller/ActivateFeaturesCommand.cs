@@ -26,8 +26,8 @@ namespace ElriFen.SharePointInstaller
             {
                 Guid id = feature.Id;
 
-                // An error is swallowed per feature so the rest still run. Execute therefore
-                // always returns true.
+                // An error stops the step as an InstallException, so the install fails and rolls
+                // back.
                 try
                 {
                     SPFeatureDefinition definition = SPFarm.Local.FeatureDefinitions[id];
@@ -51,8 +51,9 @@ namespace ElriFen.SharePointInstaller
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception error)
                 {
+                    throw new InstallException(error.Message, error);
                 }
             }
             return true;

@@ -55,6 +55,10 @@ namespace SharePointInstaller.Tests
                 Assert.True(command.Rollback());
                 Assert.All(Locations(scope, TestFarm.WebApplications), features => Assert.Null(features[feature]));
             }
+
+            ActivateFeaturesCommand failing = new ActivateFeaturesCommand(null, TestFarm.WebApplications, ConfigManager.ProductConfig.Solution.Features, ConfigManager.ProductConfig);
+            Environment.SetEnvironmentVariable("SHAREPOINT_FARM", null);
+            Assert.Throws<InstallException>(() => failing.Execute());
         }
 
         [Fact]
