@@ -18,7 +18,7 @@ namespace System.ServiceProcess
     {
     }
 
-    public class ServiceController
+    public class ServiceController : ComponentModel.Component
     {
         private readonly string serviceName;
 

@@ -176,8 +176,8 @@ namespace ElriFen.SharePointInstaller.Model
         public bool CanInstallOnCurrentEnvironment()
         {
             // The union of file flags must cover every bit of the current product version. An
-            // Unknown (0) product version always passes.
-            return (SharePointVersionsSupported & SharePointEnvironment.ProductVersion) == SharePointEnvironment.ProductVersion;
+            // Unknown (0) product version never passes.
+            return SharePointEnvironment.ProductVersion != SharePointVersion.Unknown && (SharePointVersionsSupported & SharePointEnvironment.ProductVersion) == SharePointEnvironment.ProductVersion;
         }
     }
 

@@ -37,12 +37,13 @@ namespace ElriFen.SharePointInstaller.SystemCkeck {
 
         protected override SystemCheckResult DoExecute() {
             try {
-                ServiceController adminServiceController = new ServiceController(SharePointEnvironment.AdministrationServiceName);
-                // Only Running counts as Success. A stopped or paused service returns Error.
-                return adminServiceController.Status == ServiceControllerStatus.Running
-                           ? SystemCheckResult.
-                                 Success
-                           : SystemCheckResult.Error;
+                using (ServiceController adminServiceController = new ServiceController(SharePointEnvironment.AdministrationServiceName)) {
+                    // Only Running counts as Success. A stopped or paused service returns Error.
+                    return adminServiceController.Status == ServiceControllerStatus.Running
+                               ? SystemCheckResult.
+                                     Success
+                               : SystemCheckResult.Error;
+                }
             } catch (System.ComponentModel.Win32Exception w32ex) {
                 // Only these two failures are caught: the service status could not be queried, or
                 // the service does not exist. Both are logged and end as Inconclusive. Any other

@@ -15,13 +15,14 @@ namespace ElriFen.SharePointInstaller.SystemCkeck
         {
             try
             {
-                ServiceController timerService = new ServiceController(SharePointEnvironment.TimerServiceName);
+                using (ServiceController timerService = new ServiceController(SharePointEnvironment.TimerServiceName))
+                {
+                    // Any state other than Running, such as Paused or StartPending, is an error.
+                    if (timerService.Status != ServiceControllerStatus.Running)
+                        return SystemCheckResult.Error;
 
-                // Any state other than Running, such as Paused or StartPending, is an error.
-                if (timerService.Status != ServiceControllerStatus.Running)
-                    return SystemCheckResult.Error;
-
-                return SystemCheckResult.Success;
+                    return SystemCheckResult.Success;
+                }
             }
             catch (System.ServiceProcess.TimeoutException ex)
             {

@@ -3,6 +3,7 @@ namespace ElriFen.SolutionInstaller.WebConfigModification
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
+    using System.Linq;
     using Microsoft.SharePoint.Administration;
     using ElriFen.SharePointInstaller;
 
@@ -72,8 +73,12 @@ namespace ElriFen.SolutionInstaller.WebConfigModification
         {
             foreach (SPBWebConfigNode node in this.nodes)
             {
-                // Each call appends new entries. It does not check the list for existing ones.
-                this.GetWebService().WebConfigModifications.Add(node.GetWebConfigModification());
+                // A node whose entry is already in the list is not appended again.
+                Collection<SPWebConfigModification> modifications = this.GetWebService().WebConfigModifications;
+                if (!modifications.Any(node.EqualsWith))
+                {
+                    modifications.Add(node.GetWebConfigModification());
+                }
             }
         }
 
