@@ -177,7 +177,8 @@ namespace ElriFen.SharePointInstaller.Model
         {
             // The union of file flags must cover every bit of the current product version. An
             // Unknown (0) product version never passes.
-            return SharePointEnvironment.ProductVersion != SharePointVersion.Unknown && (SharePointVersionsSupported & SharePointEnvironment.ProductVersion) == SharePointEnvironment.ProductVersion;
+            SharePointVersion current = SharePointEnvironment.ProductVersion;
+            return current != SharePointVersion.Unknown && (SharePointVersionsSupported & current) == current;
         }
     }
 
