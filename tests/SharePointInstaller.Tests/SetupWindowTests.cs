@@ -100,8 +100,7 @@ namespace SharePointInstaller.Tests
             finally
             {
                 Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Office Server\16.0");
-                TestFarm.SetKey(@"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\14.0", "SharePoint", "Installed");
-                TestFarm.SetKey(@"SOFTWARE\Microsoft\Office Server\14.0", "BuildVersion", "14.0.7015.1000");
+                TestFarm.SetSharePoint2010Keys();
             }
         }
 

@@ -24,6 +24,11 @@ namespace SharePointInstaller.Tests
         {
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", NewFolder());
             Environment.SetEnvironmentVariable("RUNNING_SERVICES", "SPAdminV4;SPTimerV4");
+            SetSharePoint2010Keys();
+        }
+
+        internal static void SetSharePoint2010Keys()
+        {
             SetKey(@"SOFTWARE\Microsoft\Shared Tools\Web Server Extensions\14.0", "SharePoint", "Installed");
             SetKey(@"SOFTWARE\Microsoft\Office Server\14.0", "BuildVersion", "14.0.7015.1000");
         }
