@@ -87,7 +87,7 @@ namespace ElriFen.SharePointInstaller
                 case InstallAction.Upgrade:
                     return new UpgradeSolutionCommandFactory(config, options);
                 case InstallAction.Repair:
-                    return new RepiarSolutionCommandFactory(config, options);
+                    return new RepairSolutionCommandFactory(config, options);
                 case InstallAction.Remove:
                     return new RemoveSolutionCommandFactory(config, options);
                 default:

@@ -9,12 +9,12 @@ namespace ElriFen.SharePointInstaller.CommandFactory
     /// Repair is a full retract, remove, add and redeploy, followed by re-registering the version
     /// number.
     /// </summary>
-    public class RepiarSolutionCommandFactory : ICommandFactory
+    public class RepairSolutionCommandFactory : ICommandFactory
     {
         private Model.InstallConfig installConfig;
         private InstallOptions installOptions;
 
-        public RepiarSolutionCommandFactory(Model.InstallConfig installConfig, InstallOptions installOptions)
+        public RepairSolutionCommandFactory(Model.InstallConfig installConfig, InstallOptions installOptions)
         {
             this.installConfig = installConfig;
             this.installOptions = installOptions;
