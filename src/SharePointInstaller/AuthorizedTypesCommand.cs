@@ -97,7 +97,7 @@ namespace ElriFen.SharePointInstaller
             // entry is used, because the modifications go to the shared farm web service.
             if (this.applications.Count == 0)
             {
-                webApplication = this.GetDefalutApplication();
+                webApplication = this.GetDefaultApplication();
             }
             else
             {
@@ -148,7 +148,7 @@ namespace ElriFen.SharePointInstaller
             SPWebApplication webApplication = null;
             if (this.applications.Count == 0)
             {
-                webApplication = this.GetDefalutApplication();
+                webApplication = this.GetDefaultApplication();
             }
             else
             {
@@ -185,7 +185,7 @@ namespace ElriFen.SharePointInstaller
         /// Picks the first content web application. If there is none, it takes the first web
         /// application of the administration service. Returns null when both are empty.
         /// </summary>
-        private SPWebApplication GetDefalutApplication()
+        private SPWebApplication GetDefaultApplication()
         {
             SPWebApplication defaultApplication = null;
 

@@ -21,33 +21,33 @@ namespace ElriFen.SharePointInstaller.CommandFactory
 
         public CommandList CreateCommands(InstallProcessControl parent)
         {
-            IList<SPWebApplication> applicationIds = null;
+            IList<SPWebApplication> applications = null;
 
             // Required components go to every web application regardless of selection. With no
             // selected targets, the application list from ConfigManager is used.
             if (installConfig.Solution.RequiredComponent)
             {
-                applicationIds = installOptions.AllWebApplications;
+                applications = installOptions.AllWebApplications;
             }
             else if (installOptions.WebApplicationTargets.Count == 0)
             {
-                applicationIds = ConfigManager.GetAllDeployedApplications();
+                applications = ConfigManager.GetAllDeployedApplications();
             }
             else
 	        {
-                applicationIds = installOptions.WebApplicationTargets;
+                applications = installOptions.WebApplicationTargets;
 	        }
 
             CommandList commands = new CommandList();
             commands.Add(new AddSolutionCommand(parent, installConfig));
-            commands.Add(new CreateDeploymentJobCommand(parent, installConfig, applicationIds));
+            commands.Add(new CreateDeploymentJobCommand(parent, installConfig, applications));
             commands.Add(new WaitForJobCompletionCommand(parent, installConfig, Resources.CommonUIStrings.waitForSolutionDeployment));
 
             // Activation uses the same applications the deployment targeted and is queued after
             // the deployment wait.
             if (installOptions.ActivateFeaturesAutomatically)
             {
-                commands.Add(new ActivateFeaturesCommand(parent, applicationIds, installConfig.Solution.Features, installConfig));
+                commands.Add(new ActivateFeaturesCommand(parent, applications, installConfig.Solution.Features, installConfig));
             }
 
             // The version is registered last, after deployment and any activation.

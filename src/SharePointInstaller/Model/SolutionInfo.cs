@@ -53,9 +53,9 @@ namespace ElriFen.SharePointInstaller.Model
                 SharePointVersion versions = SharePointVersion.Unknown;
                 if (SolutionFiles != null)
                 {
-                    foreach (SolutionFileInfo solutionInfo in SolutionFiles)
+                    foreach (SolutionFileInfo solutionFile in SolutionFiles)
                     {
-                        versions |= solutionInfo.SharePointVersionSupported;
+                        versions |= solutionFile.SharePointVersionSupported;
                     }
                 }
                 return versions;
@@ -167,7 +167,7 @@ namespace ElriFen.SharePointInstaller.Model
             {
                 // Returns the first file sharing any flag with the farm's product version. The
                 // result is null when none match or SolutionFiles is null.
-                result = SolutionFiles.Find(solution => (solution.SharePointVersionSupported & SharePointEnvironment.ProductVersion) != 0);
+                result = SolutionFiles.Find(solutionFile => (solutionFile.SharePointVersionSupported & SharePointEnvironment.ProductVersion) != 0);
             }
 
             return result;

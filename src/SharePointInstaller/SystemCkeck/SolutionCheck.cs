@@ -28,7 +28,7 @@ namespace ElriFen.SharePointInstaller.SystemCkeck
             }
             if (ConfigManager.IsProductInstalled)
             {
-                bool bFoundDependancyProblem = false;
+                bool bFoundDependencyProblem = false;
                 List<string> solutionStrings = new List<string>();
 
 
@@ -38,12 +38,12 @@ namespace ElriFen.SharePointInstaller.SystemCkeck
                 {
                     if (!ic.Solution.IsCompatible())
                     {
-                        bFoundDependancyProblem = true;
+                        bFoundDependencyProblem = true;
                         solutionStrings.Add(ic.ProductName);
                     }
                 } 
 
-                if (bFoundDependancyProblem)
+                if (bFoundDependencyProblem)
                 {
                     result = SystemCheckResult.Warning;
                     OkText = InstallConfiguration.FormatString(CommonUIStrings.solutionCheckOkTextInstalled, false, null);

@@ -13,8 +13,8 @@ namespace ElriFen.SharePointInstaller.SystemCkeck {
         /// Any further conflicting solutions appear only after it has been removed.
         /// </summary>
         protected override SystemCheckResult  DoExecute() {
-			foreach (Guid incompatibleSoluationId in ConfigManager.ConflictSolutionIds) {
-				SPSolution incompatibleSolution = SPFarm.Local.Solutions[incompatibleSoluationId];
+			foreach (Guid incompatibleSolutionId in ConfigManager.ConflictSolutionIds) {
+				SPSolution incompatibleSolution = SPFarm.Local.Solutions[incompatibleSolutionId];
 				if (incompatibleSolution != null) {
                     throw new InstallException(string.Format(CommonUIStrings.solutionConflictCheckErrorText, incompatibleSolution.Name));
 				}
