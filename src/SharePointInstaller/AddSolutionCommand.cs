@@ -34,7 +34,7 @@ namespace ElriFen.SharePointInstaller
                 SPFarm farm = SPFarm.Local;
                 // Throws if the file path is unreadable or the package is already in the store.
                 // Those are the exceptions caught below.
-                SPSolution solution = farm.Solutions.Add(wsp);
+                farm.Solutions.Add(wsp);
                 return true;
             }
             catch (SecurityException error)

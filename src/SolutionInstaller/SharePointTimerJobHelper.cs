@@ -75,10 +75,8 @@ namespace ElriFen.SolutionInstaller
                     break;
                 }
 
-                bool isStillRunning = SharePointTimerJobHelper.IsJobRunning(farm, jobTitle);
-
-                // 0.5 f times 1000 gives a sleep of 500 ms.
-                Thread.Sleep(int.Parse(Math.Round((sleepTime * 1000f), MidpointRounding.AwayFromZero).ToString()));
+                // 0.5 s times 1000 gives a sleep of 500 ms.
+                Thread.Sleep((int)(sleepTime * 1000));
                 totalWaitTime = totalWaitTime + sleepTime;
             }
             while (totalWaitTime < maximumWaitTime);

@@ -34,8 +34,7 @@ namespace ElriFen.SharePointInstaller.SystemCkeck {
             get
             {
                 // A null list skips this check entirely. An empty list still runs it and succeeds.
-                bool need = ConfigManager.ConflictSolutionIds != null;
-                return need;
+                return ConfigManager.ConflictSolutionIds != null;
             }
         }
     }

@@ -76,7 +76,6 @@ namespace ElriFen.SharePointInstaller.SystemCkeck {
                 }
 
 				// Counters
-				int totalFeatures = 0;
 				int countFeaturesNotInstalled = 0;
 				int countFeaturesInstalledByThisSolution = 0;
                 int countFeaturesInstalledUnknownSolution = 0;

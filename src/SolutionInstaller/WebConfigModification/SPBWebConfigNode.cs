@@ -76,7 +76,7 @@ namespace ElriFen.SolutionInstaller.WebConfigModification
 
             modification.Name = this.GetFullName();
             modification.Owner = this.Owner;
-            modification.Sequence = Convert.ToUInt32(0);
+            modification.Sequence = 0;
             modification.Path = this.Path;
             modification.Type = SPWebConfigModification.SPWebConfigModificationType.EnsureChildNode;
             modification.Value = this.GetValue();
