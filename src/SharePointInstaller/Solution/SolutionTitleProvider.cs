@@ -9,18 +9,18 @@ namespace ElriFen.SharePointInstaller.Solution
         public static string GetSolutionTitle(bool dealAndChar)
         {
             string solutionTitle = string.Empty;
-            string tempValue;
+            string configuredTitle;
             if (dealAndChar)
             {
-                tempValue = InstallConfiguration.FormatString("{SolutionTitle}").Replace("&&", "&");
+                configuredTitle = InstallConfiguration.FormatString("{SolutionTitle}").Replace("&&", "&");
             }
             else
-                tempValue = InstallConfiguration.FormatString("{SolutionTitle}");
+                configuredTitle = InstallConfiguration.FormatString("{SolutionTitle}");
             
             // A package title carries no version suffix.
             if (InstallConfiguration.IsPackage)
             {
-                solutionTitle = tempValue;
+                solutionTitle = configuredTitle;
             }
             else
             {
@@ -28,27 +28,27 @@ namespace ElriFen.SharePointInstaller.Solution
                 {
                     if (SharePointEnvironment.IsMOSS2019Installed && (info.FileName.IndexOf("19.") != -1))
                     {
-                        solutionTitle = string.Format("{0} {1}", tempValue, info.Version);
+                        solutionTitle = string.Format("{0} {1}", configuredTitle, info.Version);
                         break;
                     }
                     if ((SharePointEnvironment.IsMOSS2016Installed) && (info.FileName.IndexOf("16.") != -1))
                     {
-                        solutionTitle = string.Format("{0} {1}", tempValue, info.Version);
+                        solutionTitle = string.Format("{0} {1}", configuredTitle, info.Version);
                         break;
                     }
                     if (((SharePointEnvironment.IsMOSS2013Installed) || (SharePointEnvironment.IsWSS5Installed)) && (info.FileName.IndexOf("15.") != -1))
                     {
-                        solutionTitle = string.Format("{0} {1}", tempValue, info.Version);
+                        solutionTitle = string.Format("{0} {1}", configuredTitle, info.Version);
                         break;
                     }
                     if (((SharePointEnvironment.IsMOSS2010Installed) || (SharePointEnvironment.IsWSS4Installed)) && (info.FileName.IndexOf("14.") != -1))
                     {
-                        solutionTitle = string.Format("{0} {1}", tempValue, info.Version);
+                        solutionTitle = string.Format("{0} {1}", configuredTitle, info.Version);
                         break;
                     }
                     if (((SharePointEnvironment.IsMOSS2007Installed) || (SharePointEnvironment.IsWSS3Installed)) && (info.FileName.IndexOf("12.") != -1))
                     {
-                        solutionTitle = string.Format("{0} {1}", tempValue, info.Version);
+                        solutionTitle = string.Format("{0} {1}", configuredTitle, info.Version);
                         break;
                     }
                 }
