@@ -119,8 +119,7 @@ namespace ElriFen.SharePointInstaller.Model
                                     System.Text.RegularExpressions.Match match = reg.Match(featureTitle);
                                     if(match.Success)
                                     {
-                                        string strVersion = match.Value;
-                                        version = new Version(strVersion);
+                                        version = new Version(match.Value);
                                         break;
                                     }
                                 }
